@@ -709,7 +709,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 							if (moduleNameOld == moduleNameNew)
 							{
 								IndentNewValue(mod, valueRange, newValue, out stb);
-								SetText(mod, valueRange, stb.ToString(), Rapid.ReplaceMode.BeforeAll, queryMode);
+								SetText(mod, valueRange, stb.ToString(), ReplaceMode.BeforeAll, queryMode);
 							}
 							else
 							{
@@ -717,7 +717,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 								{
 									// Add new declaration.
 									IndentNewValue(modNewUrl, valueRange, newValue, out stb);
-									SetText(modNewUrl, valueRange, stb.ToString(), Rapid.ReplaceMode.BeforeAll, queryMode);
+									SetText(modNewUrl, valueRange, stb.ToString(), ReplaceMode.BeforeAll, queryMode);
 								}
 							}
 						}
@@ -748,7 +748,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 						// MINOR update. SetText to url.
 					else
 					{
-						SetText(mod, valueRange, newValue, Rapid.ReplaceMode.Insert, queryMode);
+						SetText(mod, valueRange, newValue, ReplaceMode.Insert, queryMode);
 					}
 
 					// Update internal data if a declaration has been written.
