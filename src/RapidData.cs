@@ -170,6 +170,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			{
 				try
 				{
+					// A data without a parent has no parent URL.
+					if (String.IsNullOrEmpty(_parentUrl))
+						return string.Empty;
 					return String.Format("{0}/{1}",  DclBase.ControllerUrl, _parentUrl);
 				}
 				catch (Exception x)
@@ -346,6 +349,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
 				// Init data
 				Init(new RapidDataInfo(tmpName, String.Empty,dataType, tmpSymbolType, null, datatypeUrl));
+				// Init takes the parent from the still-empty data URL; the new data belongs to parentUrl.
+				ParentUrl = parentUrl;
 				_declarationDirty = true;
 			}
 			catch(GeneralException gex)

@@ -103,7 +103,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			if (row > LineStarts.Length)
 				return Text.Length;
 			row = Math.Max(row, 1);
-			return Math.Min(LineStarts[row - 1] + Math.Max(column - 1, 0), LineEnd(row));
+			return LineStarts[row - 1] + Math.Min(Math.Max(column - 1, 0), LineEnd(row) - LineStarts[row - 1]);
 		}
 
 		/// <summary>The start and exclusive end offsets of a range.</summary>
