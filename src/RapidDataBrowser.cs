@@ -1669,12 +1669,19 @@ public class RapidDataBrowser : DclBase, IDisposable
             string complete = string.Empty;
             if (_writeSubValues)
             {
-                // While WriteSubValues is running, the URL is taken to end in a closing character
-                // that is dropped and replaced by a comma, and the leading character of the index
-                // string is dropped. The part index is then joined onto the indexes already in the
-                // URL instead of opening a second index group.
-                string tmpurl = url.Remove(url.Length - 1, 1) + ",";
-                complete = tmpurl + RapidArrayData.BuildIndexStr(index).Remove(0, 1);
+                // While WriteSubValues is running, a URL that ends in an index group has its
+                // closing character replaced by a comma and the leading character of the index
+                // string dropped, so the part index is joined onto the indexes already in the
+                // URL. A URL without an index group opens a new one.
+                if (url.EndsWith("}"))
+                {
+                    string tmpurl = url.Remove(url.Length - 1, 1) + ",";
+                    complete = tmpurl + RapidArrayData.BuildIndexStr(index).Remove(0, 1);
+                }
+                else
+                {
+                    complete = url + RapidArrayData.BuildIndexStr(index);
+                }
             }
             else
             {
