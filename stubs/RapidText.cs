@@ -265,13 +265,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			while (More && !At("ENDMODULE"))
 			{
 				int start = _i;
-				bool local = false, task = false;
-				while (At("LOCAL") || At("TASK"))
-				{
-					local |= At("LOCAL");
-					task |= At("TASK");
-					_i++;
-				}
+				bool local, task;
+				ReadPrefix(out local, out task);
 				if (At("RECORD"))
 					ReadRecord(prefix, local);
 				else if (At("ALIAS"))
@@ -287,6 +282,17 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 					ReadRoutine(start, prefix, local);
 				else
 					SkipStatement();
+			}
+		}
+
+		private void ReadPrefix(out bool local, out bool task)
+		{
+			local = task = false;
+			while (At("LOCAL") || At("TASK"))
+			{
+				local |= At("LOCAL");
+				task |= At("TASK");
+				_i++;
 			}
 		}
 
@@ -379,13 +385,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			while (At("LOCAL") || At("TASK") || At("VAR") || At("PERS") || At("CONST"))
 			{
 				int declStart = _i;
-				bool dataLocal = false, dataTask = false;
-				while (At("LOCAL") || At("TASK"))
-				{
-					dataLocal |= At("LOCAL");
-					dataTask |= At("TASK");
-					_i++;
-				}
+				bool dataLocal, dataTask;
+				ReadPrefix(out dataLocal, out dataTask);
 				ReadData(declStart, r.Url, r, dataLocal, dataTask);
 			}
 			if (More && !IsRoutineEnd())

@@ -189,13 +189,13 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		internal static Sym BaseType(Sym type)
 		{
 			for (int hops = 0; type != null && type.Kind == SymKind.Alias && hops < 16; hops++)
-				type = ResolveType(type.TypeName, type.Module == _builtins ? null : type.Module);
+				type = ResolveType(type.TypeName, type.Module);
 			return type != null && type.Kind != SymKind.Alias ? type : null;
 		}
 
 		private static Sym TypeOf(Sym sym)
 		{
-			return sym.TypeName.Length == 0 ? null : ResolveType(sym.TypeName, sym.Module == _builtins ? null : sym.Module);
+			return sym.TypeName.Length == 0 ? null : ResolveType(sym.TypeName, sym.Module);
 		}
 		#endregion
 
@@ -390,7 +390,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				if (dims.Length > 0)
 					dims = dims.Skip(1).ToArray();
 				else
-					type = ResolveType(record.Components[pos].TypeName, record.Module == _builtins ? null : record.Module);
+					type = ResolveType(record.Components[pos].TypeName, record.Module);
 			}
 			return node;
 		}

@@ -48,6 +48,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
 
 				grid.Write("7", RapidData.ValueType.DeclarationValue, new[] { 1, 2 });
 				Assert.Contains("VAR num grid{2,3} := [[1,7,3],[4,5,6]];", Controller.Text("user"));
+				grid.Local = true;
+				grid.Write("[[0,0,0],[0,0,0]]", RapidData.ValueType.DeclarationValue);
+				Assert.Contains("\tLOCAL VAR num grid{2,3}:=[[1,7,3],[4,5,6]];\n", Controller.Text("user"));
 
 				grid.Write("[[0,1,2],[3,4,5]]", RapidData.ValueType.CurrentValue);
 				Assert.Equal("[[0,1,2],[3,4,5]]", grid.Read(RapidData.ValueType.CurrentValue));

@@ -34,6 +34,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
 			Assert.False(info.IsTaskLocal);
 			Assert.False(info.IsStacked);
 			Assert.True(info.IsValueType);
+			Assert.False(info.IsLinked);
+			Assert.False(info.IsBuiltIn);
 			Assert.Equal("user", info.ModuleName);
 			Assert.Equal("T_ROB1", info.TaskName);
 			Assert.Equal(string.Empty, info.RoutineName);
@@ -64,6 +66,38 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
 				RapidDataInfo home = browser.GetRapidData("home");
 				Assert.Equal("RAPID/T_ROB1/user/home", home.Url);
 				Assert.Null(browser.GetRapidData("nothing").Url);
+			}
+		}
+
+		[Fact]
+		public void ReportsUnknownAndWrongUrls()
+		{
+			GeneralException unknown = Assert.ThrowsAny<GeneralException>(() => RapidDataInfo.CreateFromUrl("RAPID/T_ROB1/user/nothing"));
+			Assert.Equal((int)ReturnCodeRobAPI.ErrSymbolNotFound, unknown.HResult);
+			Assert.Throws<InternalException>(() => RapidDataInfo.CreateFromUrl("RAPID/T_ROB1/user/main"));
+			Assert.Null(RapidDataInfo.CreateFromUrl("T_ROB1/user/home").Name);
+			using (RapidDataBrowser browser = new RapidDataBrowser())
+			{
+				Assert.Null(browser.ReadCurrentValue("RAPID/T_ROB1/user/nothing"));
+				Assert.Equal("2", browser.ReadCurrentValue("RAPID/T_ROB1/user/home", new[] { 2 }));
+				GeneralException outside = Assert.ThrowsAny<GeneralException>(() => browser.ReadCurrentValue("RAPID/T_ROB1/user/home", new[] { 4 }));
+				Assert.Equal((int)ReturnCodeRobAPI.ErrIndexOutOfRange, outside.HResult);
+			}
+		}
+
+		[Fact]
+		public void ReadsParameters()
+		{
+			Controller.Load("T_ROB1/user.mod", "MODULE user\n\tPROC move(num speed, INOUT num list{*})\n\tENDPROC\nENDMODULE\n");
+			using (RapidDataBrowser browser = new RapidDataBrowser())
+			{
+				RapidDataInfo list = new RapidDataInfo(browser.GetRapidDataProperties("RAPID/T_ROB1/user/move/list"));
+				Assert.Equal(SymbolType.Parameter, list.SymbolType);
+				Assert.True(list.IsArray);
+				Assert.Empty(list.Dimensions);
+				Assert.True(list.IsStacked);
+				Assert.False(new RapidDataInfo(browser.GetRapidDataProperties("RAPID/T_ROB1/user/move/speed")).IsArray);
+				Assert.Equal("RAPID/num", browser.GetRapidData("T_ROB1", "num").Url);
 			}
 		}
 
