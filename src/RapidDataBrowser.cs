@@ -1667,21 +1667,14 @@ public class RapidDataBrowser : DclBase, IDisposable
 		try
 		{
             string complete = string.Empty;
-            if (_writeSubValues)
+            if (_writeSubValues && url.EndsWith("}"))
             {
                 // While WriteSubValues is running, a URL that ends in an index group has its
                 // closing character replaced by a comma and the leading character of the index
                 // string dropped, so the part index is joined onto the indexes already in the
-                // URL. A URL without an index group opens a new one.
-                if (url.EndsWith("}"))
-                {
-                    string tmpurl = url.Remove(url.Length - 1, 1) + ",";
-                    complete = tmpurl + RapidArrayData.BuildIndexStr(index).Remove(0, 1);
-                }
-                else
-                {
-                    complete = url + RapidArrayData.BuildIndexStr(index);
-                }
+                // URL. A URL without an index group opens a new one below.
+                string tmpurl = url.Remove(url.Length - 1, 1) + ",";
+                complete = tmpurl + RapidArrayData.BuildIndexStr(index).Remove(0, 1);
             }
             else
             {

@@ -70,7 +70,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
 		internal static SymbolInfo[] ToInfos(IEnumerable<Sym> symbols)
 		{
-			return symbols.Select(s => new SymbolInfo(s.Name, s.Url, VirtualController.Dynamic(s).Type)).ToArray();
+			return symbols.Select(s => new SymbolInfo(s.Name, s.Url, VirtualController.ReportedType(s))).ToArray();
 		}
 
 		/// <summary>Releases the task.</summary>

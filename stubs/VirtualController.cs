@@ -200,10 +200,19 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		#endregion
 
 		#region Properties
+		/// <summary>The kind that searches report, in the order of SymKind.</summary>
+		private static readonly SymbolType[] ReportedTypes = { SymbolType.ALIAS, SymbolType.ALIAS, SymbolType.RECORD,
+			SymbolType.RecordComponent, SymbolType.Variable, SymbolType.Persistent, SymbolType.Constant, SymbolType.ROUTINE, SymbolType.Parameter };
+
+		internal static SymbolType ReportedType(Sym sym)
+		{
+			return ReportedTypes[(int)sym.Kind];
+		}
+
 		/// <summary>The symbol with its properties, as the controller reports them.</summary>
 		internal static RobSymbolDynamic Dynamic(Sym sym)
 		{
-			RobSymbolDynamic d = new RobSymbolDynamic { Name = sym.Name, Url = sym.Url };
+			RobSymbolDynamic d = new RobSymbolDynamic { Name = sym.Name, Url = sym.Url, Type = ReportedType(sym) };
 			Sym type = TypeOf(sym);
 			d.NameOfDataType = type != null ? type.Name : sym.TypeName;
 			d.UrlOfDataType = type != null ? type.Url : string.Empty;
@@ -211,29 +220,23 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			{
 				case SymKind.Atomic:
 				case SymKind.Record:
-					d.Type = sym.Kind == SymKind.Record ? SymbolType.RECORD : SymbolType.ALIAS;
 					d.NameOfDataType = sym.Name;
 					d.UrlOfDataType = string.Empty;
 					d.Prop2 = 1;
 					break;
 				case SymKind.Alias:
-					d.Type = SymbolType.ALIAS;
 					d.Prop2 = 1;
 					break;
 				case SymKind.Routine:
-					d.Type = SymbolType.ROUTINE;
 					if (sym.TypeName.Length == 0)
 						d.NameOfDataType = "N/A";
 					break;
 				case SymKind.Param:
-					d.Type = SymbolType.Parameter;
 					d.Prop4 = sym.ParamRank;
 					break;
 				case SymKind.Component:
-					d.Type = SymbolType.RecordComponent;
 					break;
 				default:
-					d.Type = sym.Kind == SymKind.Var ? SymbolType.Variable : sym.Kind == SymKind.Pers ? SymbolType.Persistent : SymbolType.Constant;
 					d.Prop2 = sym.Local ? 1 : 0;
 					d.Prop3 = sym.Dims.Length;
 					d.Prop4 = (int[])sym.Dims.Clone();
@@ -256,7 +259,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				case SymKind.Atomic: s.SymbolType = SymbolType.RapidData; break;
 				case SymKind.Record: s.SymbolType = SymbolType.DataDeclaration; break;
 				case SymKind.Alias: s.SymbolType = SymbolType.AliasDataDeclaration; break;
-				default: s.SymbolType = Dynamic(sym).Type; break;
+				default: s.SymbolType = ReportedType(sym); break;
 			}
 			Sym type = sym.Kind == SymKind.Atomic || sym.Kind == SymKind.Record ? null : TypeOf(sym);
 			s.DataTypeUrl = type != null ? type.Url : string.Empty;
@@ -305,10 +308,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			Regex regex = method == SymbolSearchMethod.SYMBOL_REGULAR_EXPRESION && name.Length > 0
 				? new Regex("^(?:" + name + ")$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant) : null;
 			return scope.Where(s =>
-				(types == SymbolType.NoSymbolType || (types & Dynamic(s).Type) != 0) &&
+				(types == SymbolType.NoSymbolType || (types & ReportedType(s)) != 0) &&
 				(name.Length == 0 || (regex != null ? regex.IsMatch(s.Name) : string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase))) &&
 				(dataType.Length == 0 || ((s.IsData || s.Kind == SymKind.Param || s.Kind == SymKind.Component) &&
-					(typeUrl != null ? TypeOf(s) != null && string.Equals(TypeOf(s).Url, typeUrl, StringComparison.OrdinalIgnoreCase)
+					(typeUrl != null ? string.Equals(TypeOf(s)?.Url, typeUrl, StringComparison.OrdinalIgnoreCase)
 						: string.Equals(s.TypeName, dataType, StringComparison.OrdinalIgnoreCase))))).ToList();
 		}
 
