@@ -339,7 +339,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		/// <summary>
 		/// The controller part of a complete URL.
 		/// </summary>
-		public static string DefaultControllerID = "/Com1";
+		public static readonly string DefaultControllerID = "/Com1";
 
 		/// <summary>Gets the name.</summary>
 		public string Name { get; protected set; }
