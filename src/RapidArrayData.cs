@@ -674,10 +674,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         {
             try
             {
-                // For a non-array the base write runs, and execution then continues into the array
-                // logic below. It does not return.
+                // For a non-array the base write runs, and the array logic below is skipped.
                 if(!_rapidDataInfo.IsArray)
+                {
                     base.Write(newValue, valueType);
+                    return;
+                }
 
                 // An undeclared array is created through a declaration-value write. Null is sent
                 // as an empty string.

@@ -945,9 +945,13 @@ public class RapidDataBrowser : DclBase, IDisposable
 			}
 			string taskUrl = "RAPID/" + taskName;
             SymbolInfo[] infos = SearchSymbolByRegularExpresion(taskUrl, dataType, true, true, SymbolSearchMethod.SYMBOL_WHOLE_WORD);
-            // The whole-word and regular-expression results are joined, so one symbol can be
-            // counted twice and reported as more than one definition. The last item wins.
-            SymbolInfo[] infos1 = SearchSymbolByRegularExpresion(taskUrl, dataType, true, true, SymbolSearchMethod.SYMBOL_REGULAR_EXPRESION);
+            // The regular-expression search runs only when the whole-word search found nothing,
+            // so one symbol is not counted twice. Where more items are found, the last one wins.
+            SymbolInfo[] infos1 = null;
+            if (infos == null || infos.Length == 0)
+            {
+                infos1 = SearchSymbolByRegularExpresion(taskUrl, dataType, true, true, SymbolSearchMethod.SYMBOL_REGULAR_EXPRESION);
+            }
             RapidDataCollection collection = new RapidDataCollection();
             int count = 0;
             if (infos != null)

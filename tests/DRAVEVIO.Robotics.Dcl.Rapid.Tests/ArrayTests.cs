@@ -17,6 +17,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
 			"\tVAR num grid{2,3} := [[1,2,3],[4,5,6]];\n" +
 			"\tPERS pos pts{2} := [[1,2,3],[4,5,6]];\n" +
 			"\tVAR robtarget target := [[1,2,3],[1,0,0,0],[0,0,0,0],[9E0,9,9,9,9,9]];\n" +
+			"\tVAR num plain := 3;\n" +
 			"ENDMODULE\n";
 
 		public ArrayTests()
@@ -68,6 +69,14 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
 				Assert.Equal("8", browser.ReadCurrentValue(pts.RapidDataInfo.CompleteUrl, new[] { 1, 2 }));
 				pts.Write("[1,1,1]", RapidData.ValueType.DeclarationValue, new[] { 2 });
 				Assert.Contains("PERS pos pts{2} := [[1,2,3],[1,1,1]];", Controller.Text("user"));
+			}
+			using (RapidArrayData plain = Array("plain"))
+			{
+				plain.Write("4", RapidData.ValueType.DeclarationValue);
+				Assert.Contains("VAR num plain := 4;", Controller.Text("user"));
+				Assert.Equal("4", plain.Read(RapidData.ValueType.CurrentValue));
+				plain.Write("6", RapidData.ValueType.CurrentValue);
+				Assert.Equal("6", plain.Read(RapidData.ValueType.CurrentValue));
 			}
 		}
 

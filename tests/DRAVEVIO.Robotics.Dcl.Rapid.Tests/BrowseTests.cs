@@ -97,7 +97,20 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
 				Assert.Empty(list.Dimensions);
 				Assert.True(list.IsStacked);
 				Assert.False(new RapidDataInfo(browser.GetRapidDataProperties("RAPID/T_ROB1/user/move/speed")).IsArray);
-				Assert.Equal("RAPID/num", browser.GetRapidData("T_ROB1", "num").Url);
+				System.IO.TextWriter error = Console.Error;
+				System.IO.StringWriter written = new System.IO.StringWriter();
+				Console.SetError(written);
+				try
+				{
+					Assert.Equal("RAPID/num", browser.GetRapidData("T_ROB1", "num").Url);
+					Assert.Equal("", written.ToString());
+					browser.GetRapidData("T_ROB1", "nodef");
+					Assert.Contains("'nodef' is not defined", written.ToString());
+				}
+				finally
+				{
+					Console.SetError(error);
+				}
 			}
 		}
 
