@@ -175,10 +175,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 if (index == null || index.Length == 0 || index.Length > _rapidDataInfo.Dimensions.Length)
                     return false;
 
-                // Only the upper bound is checked against the declared size. A value equal to the
-                // size is accepted, because RAPID indexes start at 1.
+                // Each index is checked against 1 and the declared size, because RAPID indexes
+                // start at 1.
                 for (int i = 0; i < index.Length; i++)
-                    if (index[i] > _rapidDataInfo.Dimensions[i])
+                    if (index[i] < 1 || index[i] > _rapidDataInfo.Dimensions[i])
                         return false;
             }
             catch (GeneralException ge)
@@ -855,9 +855,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     newValue = newValue.Remove(newValue.Length - 1, 1);
                 }
                 string[] values = new string[0];
-                // Values that contain nested aggregates need a bracket-aware split. Flat values
-                // can simply be split on commas.
-                if (newValue.IndexOf("[") > -1)
+                // Values that contain nested aggregates or strings need a bracket- and quote-aware
+                // split. Other flat values can simply be split on commas.
+                if (newValue.IndexOf("[") > -1 || newValue.IndexOf("\"") > -1)
                 {
                     values = SplitValueString(newValue);
                 }
@@ -939,9 +939,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     }
                     else
                     {
-                        // A plain item ends at the next comma. "1,[2,3],4" gives "1", "[2,3]",
-                        // "4".
-                        pos = st.IndexOf(",");
+                        // A plain item ends at the next comma, a string at the next comma after
+                        // its closing quote. "1,[2,3],\"a,b\"" gives "1", "[2,3]", "\"a,b\"".
+                        pos = st.IndexOf(",", st[0] == '"' ? Math.Max(st.IndexOf("\"", 1), 0) : 0);
                         if (pos > -1)
                         {
                             string stNew = st.Substring(0, pos);

@@ -1684,10 +1684,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 					_forceWriting = force;
 				}
 				Write(_lastDeclarationValue, ValueType.DeclarationValue);
-
-				// The force flag is reset after a successful retry. If the retry throws, the reset
-				// is skipped.
-				_forceWriting = false;
 			}
 			catch(GeneralException gex)
 			{
@@ -1696,6 +1692,11 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			catch(Exception ex)
 			{
 				ExceptionHelp.GenerateException(this, "Write", ex);
+			}
+			finally
+			{
+				// The force flag holds for this retry only, whether it succeeds or fails.
+				_forceWriting = false;
 			}
 		}
 
@@ -1786,17 +1787,19 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     // Search and find absolute url if sent in url is relative.
                     RapidDataInfo rapidDataType;
                     // This creates a separate browser, not the shared counted one, so the method
-                    // can be called without any RapidData instance.
-                    RapidDataBrowser browser = new RapidDataBrowser();
-                    rapidDataType = browser.GetRapidData(dataType);
-
-                    //	Set definition.
-                    RapidDataDefinition rdDef = new RapidDataDefinition(rapidDataType.Url);
-                    string name = rdDef.BaseDataType.Name.ToLower();
-                    // A user-defined type counts as numeric when its base type is num or dnum.
-                    if (name == "num" || name == "dnum")
+                    // can be called without any RapidData instance. It is released on return.
+                    using (RapidDataBrowser browser = new RapidDataBrowser())
                     {
-                        value = true;
+                        rapidDataType = browser.GetRapidData(dataType);
+
+                        //	Set definition.
+                        RapidDataDefinition rdDef = new RapidDataDefinition(rapidDataType.Url);
+                        string name = rdDef.BaseDataType.Name.ToLower();
+                        // A user-defined type counts as numeric when its base type is num or dnum.
+                        if (name == "num" || name == "dnum")
+                        {
+                            value = true;
+                        }
                     }
                 }
             }

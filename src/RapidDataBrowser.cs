@@ -391,7 +391,7 @@ public class RapidDataBrowser : DclBase, IDisposable
     {
         try
         {
-            if(regExp != null ||  regExp != string.Empty)
+            if(regExp != null &&  regExp != string.Empty)
             {
                 SwitchTask(startURLBlock);
                 startURLBlock = GetRapidUrl(startURLBlock);
@@ -1443,9 +1443,10 @@ public class RapidDataBrowser : DclBase, IDisposable
             {
                 // The server signals a value it cannot return as a whole with this result code;
                 // the value is then read part by part through ReadSubValues. Any other failure is
-                // dropped here, so the method returns null instead of throwing.
+                // passed on.
                 if (ete.HResult == -1073445865)
                     return ReadSubValues(url);
+                throw;
             }
 			return value;
 		}
@@ -1479,8 +1480,14 @@ public class RapidDataBrowser : DclBase, IDisposable
             int depth = 0;
             int lastcomma = 0;
             string val = string.Empty;
+            bool inString = false;
             for (int i = 0; i < sb.Length; i++)
             {
+                // Brackets and commas inside a string are part of its text.
+                if (sb[i] == '"')
+                    inString = !inString;
+                if (inString)
+                    continue;
                 switch (sb[i])
                 {
                     case '\\':
@@ -1569,10 +1576,14 @@ public class RapidDataBrowser : DclBase, IDisposable
             catch (GeneralException ete)
             {
                 // The same result code on a write makes the value be split into its parts and
-                // written one part at a time. Any other failure is dropped without a trace.
+                // written one part at a time. Any other failure is passed on.
                 if (ete.HResult == -1073445865)
                 {
                     WriteSubValues(url, newValue);
+                }
+                else
+                {
+                    throw;
                 }
             }
 		}

@@ -79,14 +79,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 						
 						if(curData.StartsWith("\""))
 						{
-							// If the string holds no comma, commaIndex is -1 and the search
-							// restarts at index 0.
-							int nextComma = curData.IndexOf(',', commaIndex+1);
-							//if we there is a comma before the ending quote belongs to us
-							if(commaIndex < nextComma)
+							int endQuote = curData.IndexOf("\"", 1);
+							//if there is a comma before the ending quote it belongs to the string
+							if(commaIndex != -1 && commaIndex < endQuote)
 							{
 								//find the first comma after the ending quote
-								commaIndex = curData.IndexOf(',', curData.IndexOf("\"", 1));
+								commaIndex = curData.IndexOf(',', endQuote);
 							}
 						}
 					}
@@ -203,7 +201,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 					sb1.Append(",");
 				}
 				//remove last comma
-				sb1.Remove(sb1.Length -1, 1);
+				if (items.Length > 0)
+					sb1.Remove(sb1.Length -1, 1);
 				sb1.Append("]");
 
 				return sb1.ToString();

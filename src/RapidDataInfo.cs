@@ -215,7 +215,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 try
                 {
-                    if (_symbolType == SymbolType.Parameter)
+                    // Parameters and record components carry no sizes of their own.
+                    if (_symbolType == SymbolType.Parameter || _symbolType == SymbolType.RecordComponent)
                     {
 						return new int[ 0 ];
                     }

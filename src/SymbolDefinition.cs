@@ -346,9 +346,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 							}
 							finally
 							{
-								// If InitModuleConnection returned null, module is null and this
-								// Dispose throws.
-								module.Dispose();
+								// If InitModuleConnection failed, module is null and there is
+								// nothing to release.
+								if (module != null)
+									module.Dispose();
 							}
 						}
 					}

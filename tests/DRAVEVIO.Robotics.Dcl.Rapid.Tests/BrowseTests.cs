@@ -78,7 +78,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
 			Assert.Null(RapidDataInfo.CreateFromUrl("T_ROB1/user/home").Name);
 			using (RapidDataBrowser browser = new RapidDataBrowser())
 			{
-				Assert.Null(browser.ReadCurrentValue("RAPID/T_ROB1/user/nothing"));
+				GeneralException unread = Assert.ThrowsAny<GeneralException>(() => browser.ReadCurrentValue("RAPID/T_ROB1/user/nothing"));
+				Assert.Equal((int)ReturnCodeRobAPI.ErrSymbolNotFound, unread.HResult);
 				Assert.Equal("2", browser.ReadCurrentValue("RAPID/T_ROB1/user/home", new[] { 2 }));
 				GeneralException outside = Assert.ThrowsAny<GeneralException>(() => browser.ReadCurrentValue("RAPID/T_ROB1/user/home", new[] { 4 }));
 				Assert.Equal((int)ReturnCodeRobAPI.ErrIndexOutOfRange, outside.HResult);
@@ -88,7 +89,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
 		[Fact]
 		public void ReadsParameters()
 		{
-			Controller.Load("T_ROB1/user.mod", "MODULE user\n\tPROC move(num speed, INOUT num list{*})\n\tENDPROC\nENDMODULE\n");
+			Controller.Load("T_ROB1/user.mod", "MODULE user\n\tRECORD rec\n\t\tnum a;\n\tENDRECORD\n\tPROC move(num speed, INOUT num list{*})\n\tENDPROC\nENDMODULE\n");
 			using (RapidDataBrowser browser = new RapidDataBrowser())
 			{
 				RapidDataInfo list = new RapidDataInfo(browser.GetRapidDataProperties("RAPID/T_ROB1/user/move/list"));
@@ -97,6 +98,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
 				Assert.Empty(list.Dimensions);
 				Assert.True(list.IsStacked);
 				Assert.False(new RapidDataInfo(browser.GetRapidDataProperties("RAPID/T_ROB1/user/move/speed")).IsArray);
+				RapidDataInfo component = new RapidDataInfo(browser.GetRapidDataProperties("RAPID/T_ROB1/user/rec/a"));
+				Assert.False(component.IsArray);
+				Assert.Empty(component.Dimensions);
 				System.IO.TextWriter error = Console.Error;
 				System.IO.StringWriter written = new System.IO.StringWriter();
 				Console.SetError(written);
@@ -195,9 +199,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
 				home.Write("[4, 5.50, 6]", RapidData.ValueType.CurrentValue);
 				Assert.Equal("[4,5.5,6]", home.Read(RapidData.ValueType.CurrentValue));
 
-				// Values of another type change nothing.
-				home.Write("[1,2]", RapidData.ValueType.CurrentValue);
-				counter.Write("TRUE", RapidData.ValueType.CurrentValue);
+				// Values of another type are refused and change nothing.
+				GeneralException refused = Assert.ThrowsAny<GeneralException>(() => home.Write("[1,2]", RapidData.ValueType.CurrentValue));
+				Assert.Equal((int)ReturnCodeRobAPI.ErrTypeMismatch, refused.HResult);
+				Assert.ThrowsAny<GeneralException>(() => counter.Write("TRUE", RapidData.ValueType.CurrentValue));
 				Assert.Equal("[4,5.5,6]", home.Read(RapidData.ValueType.CurrentValue));
 				Assert.Equal("7", counter.Read(RapidData.ValueType.CurrentValue));
 			}
