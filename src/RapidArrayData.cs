@@ -546,7 +546,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                         {
                             // when a MODUTIL exception is recieved this ussually means that the
                             // RAPID value is not in initial declaration
-                            if (ge.HResult == -1073445879)
+                            if (ge.HResult == (int)ReturnCodeRobAPI.ErrIndexOutOfRange)
                             {
                                 string unused2;
                                 SymbolType unused3;
@@ -570,7 +570,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 // if the array is bigger than the max buffer defined then a BUFFER_OVERFLOW (-1073445865) is 
                 // recieved and the value is read component by component.
-                if (ge.HResult == -1073445865)
+                if (ge.HResult == (int)ReturnCodeRobAPI.ErrBufferOverflow)
                 {
                     try
                     {
@@ -777,7 +777,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                         {
                             // when a MODUTIL exception is recieved this ussually means that the
                             // RAPID value is not in initial declaration
-                            if (ge.HResult == -1073445879)
+                            if (ge.HResult == (int)ReturnCodeRobAPI.ErrIndexOutOfRange)
                             {
                                 WriteInitialDeclValue(newValue);
                                 cs.Set(ModuleUrl, "InitialValue", index_str.ToString());
@@ -797,7 +797,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 // if the array is bigger than the max buffer defined then a BUFFER_OVERFLOW (-1073445865) is 
                 // recieved and the components are written one by one to avoid the
                 // limitation of the buffer.
-                if (ge.HResult == -1073445865)
+                if (ge.HResult == (int)ReturnCodeRobAPI.ErrBufferOverflow)
                 {
                     try
                     {

@@ -484,27 +484,23 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		/// <returns>RapidDataType.</returns>
 		private static RapidDataType ParseRapidDataTypeType(string dataType)
 		{
-			const int rapidDataTypeCount = 46;
 			RapidDataType type = RapidDataType.UserDefined;
 			try
 			{
-				int loopPos = 0;
-
 				// Loop to search for RapidDataType.
 				RapidDataType tmpType = RapidDataType.None;
-				// The loop walks the enum values in order, from None up to 46, comparing names
-				// without regard to case. If none matches, the result is UserDefined.
-				while ((int)tmpType < rapidDataTypeCount)
+				// The loop walks the enum values in order, from None up to NoOfTypes, comparing
+				// names without regard to case. If none matches, the result is UserDefined.
+				while (tmpType < RapidDataType.NoOfTypes)
 				{
 					// Check if found.
-					if (string.Compare((tmpType).ToString(), dataType, true) == 0)
+					if (string.Compare(tmpType.ToString(), dataType, true) == 0)
 					{
 						type = tmpType;
 						break;
 					}
 
 					tmpType++;
-					loopPos++;
 				}
 			}
 			catch (Exception ex)

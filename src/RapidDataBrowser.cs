@@ -371,8 +371,7 @@ public class RapidDataBrowser : DclBase, IDisposable
                 startURLBlock = GetRapidUrl(startURLBlock);
                 // A zero text position is passed, so the search is not limited to a point in the
                 // code.
-                TextPos text = new TextPos(0, 0, 0, 0);
-                return _task.SearchSymbolByDataType(text, dataType, searchMethod, startURLBlock, searchInternalBlocks);
+                return _task.SearchSymbolByDataType(TextPos.Empty, dataType, searchMethod, startURLBlock, searchInternalBlocks);
             }
         }
         catch (GeneralException ex)
@@ -395,8 +394,7 @@ public class RapidDataBrowser : DclBase, IDisposable
             {
                 SwitchTask(startURLBlock);
                 startURLBlock = GetRapidUrl(startURLBlock);
-                TextPos text = new TextPos(0, 0, 0, 0);
-                return _task.SearchSymbolsByRegularExpression(text, regExp, searchMethod, startURLBlock, searchInternalBlocks);
+                return _task.SearchSymbolsByRegularExpression(TextPos.Empty, regExp, searchMethod, startURLBlock, searchInternalBlocks);
             }
         }
         catch (GeneralException ex)
@@ -418,8 +416,7 @@ public class RapidDataBrowser : DclBase, IDisposable
         {
             SwitchTask(startURLBlock);
             startURLBlock = GetRapidUrl(startURLBlock);
-            TextPos text = new TextPos(0, 0, 0, 0);
-            return _task.SearchSymbolBySymbolTypes(text, type, searchMethod, startURLBlock, searchInternalBlocks);
+            return _task.SearchSymbolBySymbolTypes(TextPos.Empty, type, searchMethod, startURLBlock, searchInternalBlocks);
         }
         catch (GeneralException ex)
         {
@@ -1396,7 +1393,7 @@ public class RapidDataBrowser : DclBase, IDisposable
             catch (GeneralException ete)
             {
                 //8764F bits = Requested array index outside of range
-                if (ete.HResult != -1073445879)
+                if (ete.HResult != (int)ReturnCodeRobAPI.ErrIndexOutOfRange)
                     ExceptionHelp.ReThrowException(this, "ReadSubValues", ete);
             }
             finally
@@ -1444,7 +1441,7 @@ public class RapidDataBrowser : DclBase, IDisposable
                 // The server signals a value it cannot return as a whole with this result code;
                 // the value is then read part by part through ReadSubValues. Any other failure is
                 // passed on.
-                if (ete.HResult == -1073445865)
+                if (ete.HResult == (int)ReturnCodeRobAPI.ErrBufferOverflow)
                     return ReadSubValues(url);
                 throw;
             }
@@ -1577,7 +1574,7 @@ public class RapidDataBrowser : DclBase, IDisposable
             {
                 // The same result code on a write makes the value be split into its parts and
                 // written one part at a time. Any other failure is passed on.
-                if (ete.HResult == -1073445865)
+                if (ete.HResult == (int)ReturnCodeRobAPI.ErrBufferOverflow)
                 {
                     WriteSubValues(url, newValue);
                 }
