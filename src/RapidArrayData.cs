@@ -84,9 +84,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             
             try
             {
-                int[] ss = new int[dimensions.Length];
-                dimensions.CopyTo(ss, 0);
-                _rapidDataInfo._dimensions = ss;
+                int[] copy = new int[dimensions.Length];
+                dimensions.CopyTo(copy, 0);
+                _rapidDataInfo._dimensions = copy;
             }
             catch (GeneralException ge)
             {
@@ -144,9 +144,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     throw new ArgumentException(string.Format("The number of elements in the dimension '{0} can not be cero.", dim + 1), "dimensions");
             try
             {
-                int[] ss = new int[dimensions.Length];
-                dimensions.CopyTo(ss, 0);
-                _rapidDataInfo._dimensions = ss;
+                int[] copy = new int[dimensions.Length];
+                dimensions.CopyTo(copy, 0);
+                _rapidDataInfo._dimensions = copy;
             }
             catch (Exception ex)
             {
@@ -513,27 +513,27 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 // default template is returned in its place.
                 if (!IsDeclared)
                 {
-                    string unused;
-                    SymbolType unused2;
-                    base.GetDataTypeTemplate(_rapidDataInfo.DataType, string.Empty, out unused, out unused2, out res);
+                    string unusedName;
+                    SymbolType unusedType;
+                    base.GetDataTypeTemplate(_rapidDataInfo.DataType, string.Empty, out unusedName, out unusedType, out res);
                     return res;
                 }
                 // The declaration value is read through the command server, the current value
                 // through the RAPID data browser.
-                StringBuilder index_str = new StringBuilder();
+                StringBuilder arguments = new StringBuilder();
 
                 if (valueType == ValueType.DeclarationValue)
                 {
                     using(CmdServer cs = CmdServer.CreateCmdServer())
                     {
-                        index_str.Append("-symbol ");
-                        index_str.Append(_rapidDataInfo.Url);
+                        arguments.Append("-symbol ");
+                        arguments.Append(_rapidDataInfo.Url);
                         // The index is attached directly to the symbol URL, for example "-symbol
                         // <url>{2,3}", which is the form the command server expects.
-                        index_str.Append(BuildIndexStr(index));
+                        arguments.Append(BuildIndexStr(index));
                         try
                         {
-                            cs.Get(ModuleUrl, "InitialValue", index_str.ToString(), out res);
+                            cs.Get(ModuleUrl, "InitialValue", arguments.ToString(), out res);
                             // The reply may carry text before the value. Everything from the first
                             // '[' onward is kept as the value.
                             int pos = res.IndexOf('[');
@@ -548,9 +548,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                             // RAPID value is not in initial declaration
                             if (ge.HResult == (int)ReturnCodeRobAPI.ErrIndexOutOfRange)
                             {
-                                string unused2;
-                                SymbolType unused3;
-                                base.GetDataTypeTemplate(_rapidDataInfo.DataType, string.Empty, out unused2, out unused3, out res);
+                                string unusedName;
+                                SymbolType unusedType;
+                                base.GetDataTypeTemplate(_rapidDataInfo.DataType, string.Empty, out unusedName, out unusedType, out res);
                                 return res;
                             }
                             else
@@ -756,22 +756,22 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     Write(string.Empty, ValueType.DeclarationValue);
                 }
-                StringBuilder index_str = new StringBuilder();
+                StringBuilder arguments = new StringBuilder();
 
                 // Constants are always written through the declaration, whatever value type is
                 // requested.
                 if (valueType == ValueType.DeclarationValue || SymbolType == SymbolType.Constant)
                 {
-                    index_str.Append("-symbol ");
-                    index_str.Append(_rapidDataInfo.Url);
-                    index_str.Append(BuildIndexStr(index));
-                    index_str.Append(" ");
-                    index_str.Append(newValue);
+                    arguments.Append("-symbol ");
+                    arguments.Append(_rapidDataInfo.Url);
+                    arguments.Append(BuildIndexStr(index));
+                    arguments.Append(" ");
+                    arguments.Append(newValue);
                     using (CmdServer cs = CmdServer.CreateCmdServer())
                     {
                         try
                         {
-                            cs.Set(ModuleUrl, "InitialValue", index_str.ToString());
+                            cs.Set(ModuleUrl, "InitialValue", arguments.ToString());
                         }
                         catch (GeneralException ge)
                         {
@@ -780,7 +780,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                             if (ge.HResult == (int)ReturnCodeRobAPI.ErrIndexOutOfRange)
                             {
                                 WriteInitialDeclValue(newValue);
-                                cs.Set(ModuleUrl, "InitialValue", index_str.ToString());
+                                cs.Set(ModuleUrl, "InitialValue", arguments.ToString());
                             }
                             else
                             {
@@ -910,19 +910,19 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     // The whole group is kept as one item, commas inside it included.
                     if (st[0] == '[')
                     {
-                        int sq = 1;
-                        int eq = 0;
+                        int opened = 1;
+                        int closed = 0;
                         pos = 0;
-                        while (sq > eq && pos < st.Length)
+                        while (opened > closed && pos < st.Length)
                         {
                             pos++;
                             if (st[pos] == ']')
                             {
-                                eq++;
+                                closed++;
                             }
                             else if (st[pos] == '[')
                             {
-                                sq++;
+                                opened++;
                             }
                         }
                         pos++;

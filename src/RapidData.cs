@@ -536,10 +536,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		/// </summary>
 		/// <param name="mod">The wanted module.</param>
 		/// <param name="declPos">The current declaration position.</param>
-		/// <returns>True if more than one declaration on the textrow.</returns>
+		/// <returns>True if the declaration is the only one on its text rows.</returns>
 		private bool singleDeclarationOnRow(Module mod, TextPos declPos)
 		{
-			bool tmpBool = true;
+			bool single = true;
 			try
 			{
 				// Get declaration text.
@@ -549,7 +549,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				string[] arrayDecl = textDecl.Split(';');
 
 				// If lenght is 2, row contains only current declation.
-				tmpBool = (arrayDecl.Length == 2);
+				single = (arrayDecl.Length == 2);
 			}
 			catch(GeneralException gex)
 			{
@@ -559,7 +559,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			{
 				ExceptionHelp.GenerateException(this, "singleDeclarationOnRow", ex);
 			}
-			return tmpBool;
+			return single;
 		}
 
 		/// <summary>
@@ -1004,19 +1004,19 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		/// <returns>True if it's a global peristent in RAPID.</returns>
 		private bool IsGlobalPers()
 		{
-			bool tmpBool = false;
+			bool isGlobalPers = false;
 
 			try
 			{
 				using (Module mod = new Module(CreateModuleInfo(_rapidDataInfo.Url)))
 				{
 					// Get declaration as string.
-					TextPos startPos, endPos;
-					mod.GetSymbolDeclaration(this._rapidDataInfo.Url, out startPos, out endPos);
-					string decl = mod.GetText(startPos);
+					TextPos declPos, posDeclOrgData;
+					mod.GetSymbolDeclaration(this._rapidDataInfo.Url, out declPos, out posDeclOrgData);
+					string decl = mod.GetText(declPos);
 
 					// Check if it's a global persistent.
-					tmpBool = decl.ToLower().Trim().StartsWith("pers");
+					isGlobalPers = decl.ToLower().Trim().StartsWith("pers");
 				}
 			}
 			catch(GeneralException gex)
@@ -1027,7 +1027,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			{
 				ExceptionHelp.GenerateException(this, "IsGlobalPers", ex);
 			}
-			return tmpBool;
+			return isGlobalPers;
 		}
 
 		#region security
@@ -1097,14 +1097,14 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				}
 
 				// Add type name and object name.
-				int poslastbck = _rapidDataInfo.DataType.LastIndexOf("/");
-				if (poslastbck == -1)
+				int lastSlash = _rapidDataInfo.DataType.LastIndexOf("/");
+				if (lastSlash == -1)
 				{ 
 					declarationValue.Append(_rapidDataInfo.DataType);
 				}
 				else
 				{
-					declarationValue.Append(_rapidDataInfo.DataType.Substring(poslastbck+1));
+					declarationValue.Append(_rapidDataInfo.DataType.Substring(lastSlash+1));
 				}
 				declarationValue.Append(" ");
 				declarationValue.Append(_name);
@@ -1536,9 +1536,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 								(posDeclOrgData.StartRow == 0) && (posDeclOrgData.StartColumn == 0)
 								)
 							{
-								string thrash;
-								SymbolType thrashType;
-								this.GetDataTypeTemplate(this._rapidDataInfo.DataType, mod.Info.Url, out thrash, out thrashType, out retStr);
+								string unusedName;
+								SymbolType unusedType;
+								this.GetDataTypeTemplate(this._rapidDataInfo.DataType, mod.Info.Url, out unusedName, out unusedType, out retStr);
 							}
 							else
 								retStr = mod.GetText(posDeclOrgData);

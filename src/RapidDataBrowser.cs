@@ -836,17 +836,16 @@ public class RapidDataBrowser : DclBase, IDisposable
             string[] dataTypes = null;
             try
             {
-                TextPos text = new TextPos();
-                SymbolInfo[] modules = _dclRapid.SearchSymbols(SymbolSearchMethod.SYMBOL_WHOLE_WORD,
-                    text,
+                SymbolInfo[] aliases = _dclRapid.SearchSymbols(SymbolSearchMethod.SYMBOL_WHOLE_WORD,
+                    TextPos.Empty,
                     _homeUrl,
                     string.Empty,
                     string.Empty,
                     SymbolType.ALIAS,
                     false);
 
-                SymbolInfo[] alias = _dclRapid.SearchSymbols(SymbolSearchMethod.SYMBOL_WHOLE_WORD,
-                    text,
+                SymbolInfo[] recordsAndRoutines = _dclRapid.SearchSymbols(SymbolSearchMethod.SYMBOL_WHOLE_WORD,
+                    TextPos.Empty,
                     _homeUrl,
                     string.Empty,
                     string.Empty,
@@ -855,9 +854,9 @@ public class RapidDataBrowser : DclBase, IDisposable
 
                 // The array is sized for every symbol found. Slots that are skipped stay null at
                 // the end.
-                dataTypes = new string[modules.Length+alias.Length];
+                dataTypes = new string[aliases.Length+recordsAndRoutines.Length];
                 int pos = 0;
-                foreach(SymbolInfo item in modules)
+                foreach(SymbolInfo item in aliases)
                 {
                     SymbolData rs = _dclRapid.GetSymbolProperties(item.Url);
                     if (rs.ParameterNumber >0 || rs.ParameterNumber <4)
@@ -865,7 +864,7 @@ public class RapidDataBrowser : DclBase, IDisposable
                         dataTypes[pos++] = item.Name;
                     }
                 }
-                foreach (SymbolInfo item in alias)
+                foreach (SymbolInfo item in recordsAndRoutines)
                 {
                     dataTypes[pos++] = item.Name;
                 }
@@ -944,10 +943,10 @@ public class RapidDataBrowser : DclBase, IDisposable
             SymbolInfo[] infos = SearchSymbolByRegularExpresion(taskUrl, dataType, true, true, SymbolSearchMethod.SYMBOL_WHOLE_WORD);
             // The regular-expression search runs only when the whole-word search found nothing,
             // so one symbol is not counted twice. Where more items are found, the last one wins.
-            SymbolInfo[] infos1 = null;
+            SymbolInfo[] expressionInfos = null;
             if (infos == null || infos.Length == 0)
             {
-                infos1 = SearchSymbolByRegularExpresion(taskUrl, dataType, true, true, SymbolSearchMethod.SYMBOL_REGULAR_EXPRESION);
+                expressionInfos = SearchSymbolByRegularExpresion(taskUrl, dataType, true, true, SymbolSearchMethod.SYMBOL_REGULAR_EXPRESION);
             }
             RapidDataCollection collection = new RapidDataCollection();
             int count = 0;
@@ -955,9 +954,9 @@ public class RapidDataBrowser : DclBase, IDisposable
             {
                 count = infos.Length;
             }
-            if (infos1 != null)
+            if (expressionInfos != null)
             {
-                count += infos1.Length;
+                count += expressionInfos.Length;
             }
             int index = 0;
             SymbolInfo [] items = new SymbolInfo[count];
@@ -970,11 +969,11 @@ public class RapidDataBrowser : DclBase, IDisposable
                 }
             }
 
-            if (infos1 != null)
+            if (expressionInfos != null)
             {
-                for (int i = 0; i < infos1.Length; i++)
+                for (int i = 0; i < expressionInfos.Length; i++)
                 {
-                    items[index] = infos1[i];
+                    items[index] = expressionInfos[i];
                     index++;
                 }
             }

@@ -193,19 +193,19 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			
 			try
 			{
-				StringBuilder sb1 = new StringBuilder();
-				sb1.Append("[");
+				StringBuilder sb = new StringBuilder();
+				sb.Append("[");
 				for (int i=0; i<items.Length; i++)
 				{
-					sb1.Append(items[i]);
-					sb1.Append(",");
+					sb.Append(items[i]);
+					sb.Append(",");
 				}
 				//remove last comma
 				if (items.Length > 0)
-					sb1.Remove(sb1.Length -1, 1);
-				sb1.Append("]");
+					sb.Remove(sb.Length -1, 1);
+				sb.Append("]");
 
-				return sb1.ToString();
+				return sb.ToString();
 			}
 			catch (Exception ex)
 			{

@@ -68,19 +68,19 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     {
                         // A symbol passed to the constructor is reused, so only instances built
                         // from a name and url pay for a new Rapid session here.
-                        RobSymbolDynamic tmpSymb = _robSymbol;
+                        RobSymbolDynamic sym = _robSymbol;
 
-                        if (tmpSymb == null && _url != null && _url != string.Empty)
+                        if (sym == null && _url != null && _url != string.Empty)
                         {
                             using (Rapid rap = new Rapid())
                             {
-                                tmpSymb = rap.GetRobSymbolDynamic(_url);
+                                sym = rap.GetRobSymbolDynamic(_url);
                             }
                         }
 
-                        if (tmpSymb != null && tmpSymb.NameOfDataType != "N/A")
+                        if (sym != null && sym.NameOfDataType != "N/A")
                         {
-                            _dataType = tmpSymb.NameOfDataType;
+                            _dataType = sym.NameOfDataType;
                         }
                     }
                 }
@@ -470,9 +470,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                         // is not followed further and then falls to the default true.
                         if (datatypeSymInfo.Type == SymbolType.AliasType)
                         {
-                            string asliasedTypeUrl = datatypeSymInfo.UrlOfDataType;
+                            string aliasedTypeUrl = datatypeSymInfo.UrlOfDataType;
 
-                            datatypeSymInfo = Rapid.GetDatatypeInfo(asliasedTypeUrl);
+                            datatypeSymInfo = Rapid.GetDatatypeInfo(aliasedTypeUrl);
                             if (datatypeSymInfo == null)
                             {
                                 return true;

@@ -212,27 +212,26 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			{
 				if (url.Length != 0)
 				{
-					String module, task, sm;
+					String task, module, routine;
 
-					RapidData.GetInternalData(url, out module, out task, out sm);
+					RapidData.GetInternalData(url, out task, out module, out routine);
 
-					// The text is in the form controller/RAPID/module/task. The parts are filled
-					// from GetInternalData's out parameters in the order module, then task.
-					ModuleInfo mInfo = ModuleInfo.CreateFromUrl(string.Format("{0}/RAPID/{1}/{2}", DclBase.ControllerUrl, module, task));
+					// The text is in the form controller/RAPID/task/module.
+					ModuleInfo mInfo = ModuleInfo.CreateFromUrl(string.Format("{0}/RAPID/{1}/{2}", DclBase.ControllerUrl, task, module));
 
 					return new Module(mInfo);
 				}
 				else
 				{
-					using (Rapid tsklist = new Rapid())
+					using (Rapid rapid = new Rapid())
 					{
-						TaskInfo[] listOfTasks = tsklist.Tasks;
+						TaskInfo[] listOfTasks = rapid.Tasks;
 
 						if (listOfTasks.Length > 0)
 						{
-							using (Task tsk = new Task(listOfTasks[0]))
+							using (Task task = new Task(listOfTasks[0]))
 							{
-								ModuleInfo[] listOfModules = tsk.Modules;
+								ModuleInfo[] listOfModules = task.Modules;
 
 								foreach (ModuleInfo mInfo in listOfModules)
 								{
@@ -373,10 +372,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		{
 			try
 			{
-				String module, task, sm;
-				// The out arguments here are in the order task, then module. This is the reverse
-				// of the order used in InitModuleConnection.
-				RapidData.GetInternalData(url, out task, out module, out sm);
+				String module, task, routine;
+				RapidData.GetInternalData(url, out task, out module, out routine);
 				return (module == String.Empty);
 			}
 			catch (GeneralException ex)
@@ -421,29 +418,29 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				{
 					if (_bConnected)
 					{
-						TextPos _posDeclOrgData = posDeclOrgData;
-						if (_posDeclOrgData == TextPos.Empty)
+						TextPos declarationPos = posDeclOrgData;
+						if (declarationPos == TextPos.Empty)
 						{
-							_modServer.GetObjectListExt(moduleUrl, RobObjectListType.Data, out _posDeclOrgData);
+							_modServer.GetObjectListExt(moduleUrl, RobObjectListType.Data, out declarationPos);
 						}
 
 						int index = dataType.LastIndexOf('/');
-						string s = dataType;
+						string typeName = dataType;
 						if (index != -1)
 						{
-							s = dataType.Substring(index + 1);
+							typeName = dataType.Substring(index + 1);
 						}
 
-						return _modServer.GenerateDataTypeTemplate(s, _posDeclOrgData);
+						return _modServer.GenerateDataTypeTemplate(typeName, declarationPos);
 					}
 					else
 					{
 						try
 						{
-							string moduleUrl2 = Connect(moduleUrl);
+							string connectedModuleUrl = Connect(moduleUrl);
 							// This recursion runs with the new connection in place, so it takes
 							// the connected branch. Disconnect then closes it again.
-							return GetDataTypeTemplate(dataType, moduleUrl2, posDeclOrgData);
+							return GetDataTypeTemplate(dataType, connectedModuleUrl, posDeclOrgData);
 						}
 						finally
 						{
@@ -1011,19 +1008,19 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 						break;
 
 					case SymbolType.DataDeclaration:
-						StringBuilder sb2 = new StringBuilder();
-						sb2.Append("[");
+						StringBuilder sb = new StringBuilder();
+						sb.Append("[");
 						int j = 0;
 						foreach (RapidDataDefinition compo in this.Components)
 						{
-							sb2.Append(compo.ToString(format));
+							sb.Append(compo.ToString(format));
 							if ((j += 1) < Components.Length)
 							{
-								sb2.Append(",");
+								sb.Append(",");
 							}
 						}
-						sb2.Append("]");
-						result = sb2.ToString();
+						sb.Append("]");
+						result = sb.ToString();
 						break;
 				}
 			}
@@ -1095,22 +1092,22 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 						break;
 
 					case SymbolType.DataDeclaration:
-						StringBuilder sb2 = new StringBuilder();
-						sb2.Append("[");
+						StringBuilder sb = new StringBuilder();
+						sb.Append("[");
 						int j = 0;
 						// The components are rendered recursively and separated by commas.
 						// Surrounding whitespace is not kept; use ToString(RapidDataFormat) for
 						// that.
 						foreach (SymbolDefinition compo in this.Components)
 						{
-							sb2.Append(compo.ToString());
+							sb.Append(compo.ToString());
 							if ((j += 1) < Components.Length)
 							{
-								sb2.Append(",");
+								sb.Append(",");
 							}
 						}
-						sb2.Append("]");
-						result = sb2.ToString();
+						sb.Append("]");
+						result = sb.ToString();
 						break;
 
 					default:
