@@ -577,9 +577,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                         NetTrace.Write(string.Format(
                                 "[RapidArrayData] Read recieved BUFFER_OVERFLOW exception for datatype: '{0}'. Trying to get data by components. hResult = {1:x}\n",
                                     _rapidDataInfo.DataType, ge.HResult));
-                        string value = string.Empty;
-                        value = GetValueByArrayItemComponents(index);
-                        return value;
+                        return GetValueByArrayItemComponents(index);
                     }
                     catch (GeneralException ge_)
                     {
@@ -863,8 +861,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 }
                 else
                 {
-                    string delim = ",";
-                    values = newValue.Split(delim.ToCharArray());
+                    values = newValue.Split(',');
                 }
 
                 // The values are written to components numbered from 1, in order. If there are
@@ -926,8 +923,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                             }
                         }
                         pos++;
-                        string stNew = st.Substring(0, pos);
-                        stList.Add(stNew);
+                        stList.Add(st.Substring(0, pos));
                         // This skips the comma after the group. At the end of the string nothing
                         // is left to skip, and the remaining text is removed.
                         if (st.Length > pos + 1)
@@ -944,14 +940,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                         pos = st.IndexOf(",", st[0] == '"' ? Math.Max(st.IndexOf("\"", 1), 0) : 0);
                         if (pos > -1)
                         {
-                            string stNew = st.Substring(0, pos);
-                            stList.Add(stNew);
+                            stList.Add(st.Substring(0, pos));
                             st = st.Remove(0, pos+1);
                         }
                         else
                         {
-                            string stNew = st;
-                            stList.Add(stNew);
+                            stList.Add(st);
                             st = string.Empty;
                             continue;
                         }

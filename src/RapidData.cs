@@ -1734,7 +1734,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			{
 					string dataValue = this.Read(type);
 					mod = GetModule(this.RapidDataInfo);
-					ValidationStatus status = mod.ValidateData(this.RapidDataInfo.DataType.ToString(), dataValue, out component);
+					ValidationStatus status = mod.ValidateData(this.RapidDataInfo.DataType, dataValue, out component);
 					// The value is valid only when the status is Ok and no failing component was
 					// reported.
 					value = ((status == ValidationStatus.Ok) && (component == string.Empty));
@@ -1756,11 +1756,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		/// <returns> An instance of module.</returns>
 		private Module GetModule(RapidDataInfo info)
 		{
-			Module mod=null;
 			TaskInfo taskInfo = new TaskInfo(info.TaskName);
 			ModuleInfo modInfo = new ModuleInfo(info.ModuleName, taskInfo);
-			mod = new Module(modInfo);
-			return mod;
+			return new Module(modInfo);
 		}
 
 		/// <summary>

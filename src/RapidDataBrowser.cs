@@ -666,7 +666,6 @@ public class RapidDataBrowser : DclBase, IDisposable
 			_searchProperties.Types = SymbolType.VAR | SymbolType.PERS | SymbolType.CONST;
 			
 			Hashtable usedTypes = new Hashtable();
-    		ArrayList collection = new ArrayList();
     		
 			// Searches each task in turn. A type is kept once by name, so the same type name from
 			// two tasks gives one entry.
@@ -719,7 +718,6 @@ public class RapidDataBrowser : DclBase, IDisposable
             _searchProperties.Output = SymbolSearchOutput.SSO_PROP1 | SymbolSearchOutput.SSO_PROP2;
 	        
 			Hashtable usedTypes = new Hashtable();
-    		ArrayList collection = new ArrayList();
     
     		
 		    RobSymbolDynamic[] symbolsFounded = _dclRapid.SearchSymbolsAndGetProperties(_searchProperties, 
@@ -1475,7 +1473,6 @@ public class RapidDataBrowser : DclBase, IDisposable
             StringBuilder sb = new StringBuilder(value);
             int depth = 0;
             int lastcomma = 0;
-            string val = string.Empty;
             bool inString = false;
             for (int i = 0; i < sb.Length; i++)
             {
@@ -1501,8 +1498,7 @@ public class RapidDataBrowser : DclBase, IDisposable
                             // no empty part.
                             if (i > lastcomma)
                             {
-                                val = sb.ToString(lastcomma + 1, i - lastcomma - 1);
-                                result.Add(val);
+                                result.Add(sb.ToString(lastcomma + 1, i - lastcomma - 1));
                             }
                             lastcomma = i;
                         }

@@ -595,7 +595,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         {
             get
             {
-                string ret;
                 try
                 {
                     //Url will be in the following fromat [url]/TASK/MODULE/ROUTINE/[symbol]
@@ -605,8 +604,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     // "Com1/RAPID/T_ROB1/user/main/x" splits into 6 parts and gives module "user".
                     if (splitUrl.Length > 5)
                     {
-                        ret = splitUrl[4];
-                        return ret;
+                        return splitUrl[4];
                     }
                 }
                 catch (Exception ex)
@@ -624,7 +622,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         {
             get
             {
-                string ret;
                 try
                 {
                     //Url will be in the following fromat [url]/TASK/MODULE/ROUTINE/[symbol]
@@ -633,8 +630,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     // more than 4 parts are required.
                     if (splitUrl.Length > 4)
                     {
-                        ret = splitUrl[3];
-                        return ret;
+                        return splitUrl[3];
                     }
                 }
                 catch (Exception ex)
@@ -652,7 +648,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         {
             get
             {
-                string ret;
                 try
                 {
                     //Url will be in the following fromat [url]/TASK/MODULE/ROUTINE/[symbol]
@@ -661,8 +656,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     // directly in a module yields an empty routine name.
                     if (splitUrl.Length > 6)
                     {
-                        ret = splitUrl[5];
-                        return ret;
+                        return splitUrl[5];
                     }
                 }
                 catch (Exception ex)
@@ -679,7 +673,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         {
             get
             {
-                string ret;
                 try
                 {
                     //Url will be in the following fromat [url]/TASK/MODULE/ROUTINE/[symbol]
@@ -688,8 +681,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     {
                         // The controller part is dropped and the "RAPID" part (index 1) is not
                         // included. Example: "Com1/RAPID/T_ROB1/user/x" gives "T_ROB1/user/x".
-                        ret = String.Format("{0}/{1}/{2}", splitUrl[2], splitUrl[3], splitUrl[4]);
-                        return ret;
+                        return String.Format("{0}/{1}/{2}", splitUrl[2], splitUrl[3], splitUrl[4]);
                     }
                 }
                 catch (Exception ex)
@@ -707,7 +699,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         {
             get
             {
-                string ret;
                 try
                 {
                     //Url will be in the following fromat [url]/TASK/MODULE/ROUTINE/[symbol]
@@ -715,8 +706,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     if (splitUrl.Length > 3)
                     {
                         // Requires more than 3 parts although index 3 is included in the result.
-                        ret = String.Format("{0}/{1}", splitUrl[2], splitUrl[3]);
-                        return ret;
+                        return String.Format("{0}/{1}", splitUrl[2], splitUrl[3]);
                     }
                 }
                 catch (Exception ex)
@@ -734,15 +724,13 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         {
             get
             {
-                string ret;
                 try
                 {
                     //Url will be in the following fromat [url]/TASK/MODULE/ROUTINE/[symbol]
                     string[] splitUrl = this.CompleteUrl.Split('/');
                     if (splitUrl.Length > 5)
                     {
-                        ret = String.Format("{0}/{1}/{2}/{3}", splitUrl[2], splitUrl[3], splitUrl[4], splitUrl[5]);
-                        return ret;
+                        return String.Format("{0}/{1}/{2}/{3}", splitUrl[2], splitUrl[3], splitUrl[4], splitUrl[5]);
                     }
                 }
                 catch (Exception ex)
@@ -908,21 +896,11 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 int mark = dataUrl.IndexOf("RAPID");
                 if (mark == -1)
                 {
-                    RapidDataInfo ret = new RapidDataInfo();
-                    return ret;
+                    return new RapidDataInfo();
                 }
                 if (mark != 0)
                 {
                     dataUrl = dataUrl.Substring(mark);
-                }
-
-                // The name after the last slash is computed but the returned object takes its name
-                // from the controller symbol.
-                string name = string.Empty;
-                mark = dataUrl.LastIndexOf("/");
-                if (mark != -1)
-                {
-                    name = dataUrl.Substring(mark + 1);
                 }
 
                 using (Rapid rapid = new Rapid())
@@ -930,8 +908,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     RobSymbolDynamic robSymbol = rapid.GetRobSymbolDynamic(dataUrl);
                     // The symbol must be a data kind the constructor accepts, otherwise it throws
                     // an InternalException from inside this using block.
-                    RapidDataInfo rapidInfo = new RapidDataInfo(robSymbol);
-                    return rapidInfo;
+                    return new RapidDataInfo(robSymbol);
                 }
             }
             catch (GeneralException ex)

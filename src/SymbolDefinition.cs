@@ -506,8 +506,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 					case SymbolType.RapidBit:
 					case SymbolType.Variable:
 					case SymbolType.Persistent:
-						RapidDataDefinition rdd = new RapidDataDefinition(url);
-						return rdd;
+						return new RapidDataDefinition(url);
 				}
 			}
 			catch (GeneralException ex)
@@ -749,22 +748,14 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
 		private bool IsInteger(double value)
 		{
-			bool result = false;
-
-			result = (Math.Floor(value) == value);
-
-			return result;
+			return (Math.Floor(value) == value);
 		}
 
 		private bool IsExponential(string value)
 		{
-			bool result = false;
-
 			// The check is case-sensitive, so a value written with a lowercase 'e' does not count
 			// as exponential.
-			result = (value.IndexOf('E') > -1);
-
-			return result; 
+			return (value.IndexOf('E') > -1);
 		}
 
 		private void SetRecordValue(string dataTypeUrl)
@@ -900,7 +891,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
                         component.AfterStr = formatInfo.After;
                         component.BeforeStr = formatInfo.Before;
-                        component.AfterStr = formatInfo.After;
                         #endregion
 
                         componentId++;
