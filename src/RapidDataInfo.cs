@@ -130,7 +130,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         }
 
         /// <summary>
-        /// Gets the complete URL (DCUI + partial URL). Example: Com1/RAPID/T_ROB1/...
+        /// Gets the complete URL (DCUI + partial URL). Example: /Com1/RAPID/T_ROB1/...
         /// </summary>
         public string CompleteUrl
         {
@@ -146,8 +146,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                         return string.Empty;
                     }
 
-                    // Example: controller url "Com1" and url "RAPID/T_ROB1/user/x" give
-                    // "Com1/RAPID/T_ROB1/user/x".
+                    // Example: controller url "/Com1" and url "RAPID/T_ROB1/user/x" give
+                    // "/Com1/RAPID/T_ROB1/user/x".
                     StringBuilder sb = new StringBuilder(DclBase.ControllerUrl);
 
                     sb.Append("/");
@@ -599,9 +599,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     //Url will be in the following fromat [url]/TASK/MODULE/ROUTINE/[symbol]
                     string[] splitUrl = this.CompleteUrl.Split('/');
-                    // Index 0 is the controller part, 1 "RAPID", 2 the task, then module and
-                    // routine, so these getters count from the complete url. Example:
-                    // "Com1/RAPID/T_ROB1/user/main/x" splits into 6 parts and gives module "user".
+                    // Index 0 is the empty part before the controller id, 1 the controller, 2
+                    // "RAPID", 3 the task, then module and routine, so these getters count from
+                    // the complete url. Example: "/Com1/RAPID/T_ROB1/user/x" splits into 6 parts
+                    // and gives module "user".
                     if (splitUrl.Length > 5)
                     {
                         return splitUrl[4];
@@ -626,7 +627,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     //Url will be in the following fromat [url]/TASK/MODULE/ROUTINE/[symbol]
                     string[] splitUrl = this.CompleteUrl.Split('/');
-                    // Example: "Com1/RAPID/T_ROB1/user" has 4 parts and gives no task name, since
+                    // Example: "/Com1/RAPID/T_ROB1" has 4 parts and gives no task name, since
                     // more than 4 parts are required.
                     if (splitUrl.Length > 4)
                     {
@@ -679,8 +680,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     string[] splitUrl = this.CompleteUrl.Split('/');
                     if (splitUrl.Length > 4)
                     {
-                        // The controller part is dropped and the "RAPID" part (index 1) is not
-                        // included. Example: "Com1/RAPID/T_ROB1/user/x" gives "T_ROB1/user/x".
+                        // The controller part is dropped and the url starts at "RAPID" (index 2).
+                        // Example: "/Com1/RAPID/T_ROB1/user/x" gives "RAPID/T_ROB1/user".
                         return String.Format("{0}/{1}/{2}", splitUrl[2], splitUrl[3], splitUrl[4]);
                     }
                 }
@@ -891,7 +892,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             try
             {
                 // Text before "RAPID" is cut so the lookup gets a controller-relative url.
-                // Example: "Com1/RAPID/T_ROB1/user/x" becomes "RAPID/T_ROB1/user/x". Without
+                // Example: "/Com1/RAPID/T_ROB1/user/x" becomes "RAPID/T_ROB1/user/x". Without
                 // "RAPID" an empty instance is returned instead of an error.
                 int mark = dataUrl.IndexOf("RAPID");
                 if (mark == -1)
